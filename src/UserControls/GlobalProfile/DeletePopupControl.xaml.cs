@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Controls;
 using System.Windows;
-using ElmeZa.UI.SystemControl;
 
 namespace ElmeZa.UI.UserControls.GlobalProfile
 {

@@ -1,8 +1,8 @@
-using Zalrerel;
+using Cmedia;
 using System;
 using System.Windows;
 using ElmeZa.UI.Helpers;
-using static Zalrerel.XearSDK;
+using static Cmedia.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {

@@ -1,4 +1,4 @@
-using Zalrerel;
+using Cmedia;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +8,7 @@ using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.AudioUtility;
 using ElmeZa.UI.Driver.DeviceInfo;
 using ElmeZa.UI.Helpers;
-using static Zalrerel.XearSDK;
+using static Cmedia.XearSDK;
 
 namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 {
