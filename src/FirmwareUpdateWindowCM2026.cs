@@ -120,6 +120,11 @@ namespace ElmeZa.UI
         private CmFuncPtrCallback EventCallbackFuncPtr;
 
         /// <summary>
+        /// Holds the log callback handed to the SDK, for the same reason as EventCallbackFuncPtr.
+        /// </summary>
+        private CmFuncPtrCallback LogCallbackFuncPtr;
+
+        /// <summary>
         /// <para>Initializes a new instance of the <see cref="FirmwareUpdateWindowCM2026"/> class.</para>
         /// <para>初始化固件視窗的新實例。</para>
         /// </summary>
@@ -156,6 +161,10 @@ namespace ElmeZa.UI
             }
             else
             {
+                // The SDK's log reaches the console from here on.
+                this.LogCallbackFuncPtr = LogCallbackDispatcher;
+                _ = Cmedia.FirmwareUpdateSDK.SetLogSettings(new EventSettings() { Callback = this.LogCallbackFuncPtr, UserData = this.hWnd }, out CmErr logCmErr);
+
                 // Assigned before any SDK call that could deliver events, so CreateEventSettings
                 // never hands the SDK a null callback while registering.
                 this.EventCallbackFuncPtr = EventCallbackDispatcher;
@@ -288,6 +297,15 @@ namespace ElmeZa.UI
         /// <param name="e">The <see cref="System.Windows.RoutedEventArgs"/> instance containing the event data.</param>
         private void Button_SelectFile_Click(object sender, RoutedEventArgs e)
         {
+            OpenFileDialog dlg = new OpenFileDialog();
+            dlg.InitialDirectory = Environment.CurrentDirectory;
+            dlg.Filter = "fot files |*.fot";
+
+            if (dlg.ShowDialog() == true)
+            {
+                fwFullpath = dlg.FileName;
+                Button_Update.IsEnabled = GetBinFileFirmwareInformation() && GetDeviceFirmwareInformation();
+            }
         }
 
         /// <summary>

@@ -198,9 +198,8 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             int channel = -1;
             CmErr error;
             XearSDK.GetProperty(_endpointUID, "VolumeLevelScalar", out float[] outDat, out error, new int[] { channel });
-            // Runs up to and including _channelCount, so one index past the last zero-based
-            // channel is also written.
-            for (channel = 0; channel <= _channelCount; channel ++)
+            // Every zero-based channel, 0 to _channelCount - 1, takes the master level first.
+            for (channel = 0; channel < _channelCount; channel ++)
             {
                 XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new XearSDK.ChannelVolume
                 {

@@ -61,10 +61,13 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     Grid_Content.Visibility = Visibility.Hidden;
                 }
             }));
+
+            resetTimerMonitorBattery(isShow);
         }
 
         private void UserControl_Unloaded(object sender, System.Windows.RoutedEventArgs e)
         {
+            resetTimerMonitorBattery(false);
         }
 
         /// <summary>
