@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -25,7 +24,7 @@ namespace ElmeZa.UI.Helpers
             notifyIcon = new NotifyIcon
             {
                 Icon = SystemIcons.Application,
-                Text = Assembly.GetEntryAssembly().GetCustomAttributes<AssemblyProductAttribute>().FirstOrDefault()?.Product,
+                Text = Assembly.GetEntryAssembly().GetCustomAttribute<AssemblyProductAttribute>()?.Product,
                 ContextMenuStrip = menu,
                 Visible = true,
             };
