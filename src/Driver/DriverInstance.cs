@@ -177,7 +177,8 @@ namespace ElmeZa.UI.Driver
         /// </summary>
         public void RebuildAllDeviceList()
         {
-            IntPtr[] hidObjs = HIDSDK.GetHIDEndpoints(hidSdkObj);
+            // Each HID endpoint's USB device, read once for all endpoints.
+            var hidDevices = HIDSDK.GetHIDEndpoints(hidSdkObj).Select(x => (hidObj: x, usbDeviceInstanceID: HIDSDK.GetUSBDeviceInstanceID(x))).ToList();
             XearSDK.GetEndpoints(out Guid[] audEndptUIDs, out _);
 
             List<JackDeviceInfo> devices = new List<JackDeviceInfo>();
@@ -194,7 +195,7 @@ namespace ElmeZa.UI.Driver
                 devInfo.dataFlow = (CmDataFlow)dataFlow;
                 devInfo.isCMDevice = isCMDevice == 1;
                 devInfo.licenseCategoryList = licenseCategories.Select(x => (CmLicenseCategory)x).ToList();
-                devInfo.HeadTrackingHIDObj = hidObjs.FirstOrDefault(x => HIDSDK.GetUSBDeviceInstanceID(x) == devInfo.usbDeviceInstanceID);
+                devInfo.HeadTrackingHIDObj = hidDevices.FirstOrDefault(x => x.usbDeviceInstanceID == devInfo.usbDeviceInstanceID).hidObj;
                 devices.Add(devInfo);
             }
 
