@@ -45,9 +45,21 @@ namespace ElmeZa.UI.Driver
             dataCallback = default(CmValueEventCallbackHIDData);
         }
 
+        private static JsonElement[] lastReadHIDEndpoints = new JsonElement[0];
+
         private static JsonElement[] ReadHIDEndpoints(IntPtr sdkObj)
         {
-            return initialized && sdkObj == sdkHandle ? XearSDK.ReadDeviceFile().GetProperty("HIDEndpoints").EnumerateArray().ToArray() : new JsonElement[0];
+            if (!initialized || sdkObj != sdkHandle)
+                return new JsonElement[0];
+            try
+            {
+                lastReadHIDEndpoints = XearSDK.ReadDeviceFile().GetProperty("HIDEndpoints").EnumerateArray().ToArray();
+            }
+            catch (Exception)
+            {
+                // Half written or not valid yet: the last good read stands until the next save.
+            }
+            return lastReadHIDEndpoints;
         }
 
         public static IntPtr[] GetHIDEndpoints(IntPtr sdkObj)

@@ -316,12 +316,13 @@ namespace Cmedia
         /// </summary>
         private static void Reload()
         {
-            JsonElement root;
             Dictionary<Guid, Endpoint> next;
+            string foreground;
             try
             {
-                root = ReadDeviceFile();
+                JsonElement root = ReadDeviceFile();
                 next = ParseEndpoints(root);
+                foreground = root.GetProperty("ForegroundProcess").GetString();
             }
             catch (Exception)
             {
@@ -354,7 +355,6 @@ namespace Cmedia
                 }
                 loaded = next;
 
-                string foreground = root.GetProperty("ForegroundProcess").GetString();
                 if (foreground != foregroundProcess)
                 {
                     foregroundProcess = foreground;

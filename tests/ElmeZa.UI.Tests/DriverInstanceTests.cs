@@ -37,13 +37,18 @@ namespace ElmeZa.UI.Tests
         }
 
         [Fact]
-        public void OrderAndShowFlags_ComeBackFromAFreshConfigManager()
+        public void OrderShowFlagsAutoSwitchAndGuideFlag_ComeBackFromAFreshConfigManager()
         {
             driver.SaveAllOrder(new List<string> { "second", "first" });
             driver.SaveEndpointShow("first", false);
             driver.SaveEndpointShow("second", true);
+            driver.SaveIsDisableMainGuide(true);
+            driver.AutoSwitchCollection.Add(new AutoSwitchConfig { appPath = @"C:\Games\game.exe", bindingProfileName = "Game" });
+            driver.SaveAutoSwitch();
 
             JsonUserConfig saved = new ConfigManager().jsonUserConfig;
+            Assert.Contains(saved.AutoSwitch, x => x.appPath == @"C:\Games\game.exe" && x.bindingProfileName == "Game");
+            Assert.True(saved.DisableMainGuide);
             Assert.Equal(new[] { "second", "first" }, saved.EndpointOrder);
             Assert.False(saved.EndpointShow["first"]);
             Assert.True(saved.EndpointShow["second"]);

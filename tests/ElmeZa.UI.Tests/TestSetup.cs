@@ -18,15 +18,17 @@ namespace ElmeZa.UI.Tests
 
         /// <summary>
         /// Before the first getInstance(), the settings folder goes to a fresh temporary folder; then the
-        /// driver starts as MainWindow starts it.
+        /// driver starts as MainWindow starts it, in the same order, behind the licence check.
         /// </summary>
         [ModuleInitializer]
         internal static void Start()
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateTempSubdirectory("ElmeZa.UI.Tests").FullName);
+            DriverInstance driver = DriverInstance.getInstance();
             XearSDK.Initialize(out _);
-            DriverInstance.getInstance().HIDSDKInit();
-            DriverInstance.getInstance().RebuildAllDeviceList();
+            driver.HIDSDKInit();
+            driver.ActivateGUIDLicense();
+            driver.RebuildAllDeviceList();
         }
 
         public static int Get(Guid audEndptUID, string prop)

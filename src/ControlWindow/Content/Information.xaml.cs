@@ -23,10 +23,11 @@ namespace ElmeZa.UI.ControlWindow.Content
 
         /// <summary>
         /// Show, not ShowDialog: the firmware window hides itself in Loaded while it asks for a file.
+        /// Owned by the main window, so closing this sub window does not end an update midway.
         /// </summary>
         private void Button_FirmwareUpdate_Click(object sender, RoutedEventArgs e)
         {
-            new FirmwareUpdateWindowCM2026(Window.GetWindow(this)).Show();
+            new FirmwareUpdateWindowCM2026(Application.Current.MainWindow).Show();
         }
     }
 }
