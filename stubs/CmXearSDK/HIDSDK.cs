@@ -1,6 +1,6 @@
 // Stand-in for the vendor's HID SDK and the headset's HID interface, which this machine lacks. Its HID
-// endpoints are those of devices.json (handles 1, 2, ... in file order); the battery request is
-// answered at once through the data callback with the battery that devices.json holds at that moment.
+// endpoints are those of devices.json as the audio stand-in last read it (handles 1, 2, ... in file
+// order); the battery request is answered at once through the data callback with their battery.
 using System;
 using System.Linq;
 using System.Text.Json;
@@ -45,21 +45,9 @@ namespace ElmeZa.UI.Driver
             dataCallback = default(CmValueEventCallbackHIDData);
         }
 
-        private static JsonElement[] lastReadHIDEndpoints = new JsonElement[0];
-
         private static JsonElement[] ReadHIDEndpoints(IntPtr sdkObj)
         {
-            if (!initialized || sdkObj != sdkHandle)
-                return new JsonElement[0];
-            try
-            {
-                lastReadHIDEndpoints = XearSDK.ReadDeviceFile().GetProperty("HIDEndpoints").EnumerateArray().ToArray();
-            }
-            catch (Exception)
-            {
-                // Half written or not valid yet: the last good read stands until the next save.
-            }
-            return lastReadHIDEndpoints;
+            return initialized && sdkObj == sdkHandle ? XearSDK.HIDEndpoints : new JsonElement[0];
         }
 
         public static IntPtr[] GetHIDEndpoints(IntPtr sdkObj)

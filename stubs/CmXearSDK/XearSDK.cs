@@ -80,11 +80,22 @@ namespace Cmedia
         private static FileSystemWatcher watcher;
         private static Timer reloadTimer;
 
-        internal static JsonElement ReadDeviceFile()
+        /// <summary>
+        /// The HID endpoints of devices.json as last read, for the HID stand-in.
+        /// </summary>
+        internal static JsonElement[] HIDEndpoints = new JsonElement[0];
+
+        /// <summary>
+        /// Reads devices.json whole; throws when it cannot be read or a part is missing.
+        /// </summary>
+        private static Dictionary<Guid, Endpoint> ReadDeviceFile(out string foreground, out JsonElement[] hidEndpoints)
         {
             using (JsonDocument doc = JsonDocument.Parse(File.ReadAllText(deviceFilePath)))
             {
-                return doc.RootElement.Clone();
+                JsonElement root = doc.RootElement.Clone();
+                foreground = root.GetProperty("ForegroundProcess").GetString();
+                hidEndpoints = root.GetProperty("HIDEndpoints").EnumerateArray().ToArray();
+                return ParseEndpoints(root);
             }
         }
 
@@ -116,10 +127,8 @@ namespace Cmedia
             {
                 if (live == null)
                 {
-                    JsonElement root = ReadDeviceFile();
-                    loaded = ParseEndpoints(root);
+                    loaded = ReadDeviceFile(out foregroundProcess, out HIDEndpoints);
                     live = loaded.ToDictionary(p => p.Key, p => p.Value.Copy());
-                    foregroundProcess = root.GetProperty("ForegroundProcess").GetString();
 
                     // Editors save by writing or by renaming a new file over the old; either restarts a
                     // short wait, so a burst of events gives one reload.
@@ -318,11 +327,10 @@ namespace Cmedia
         {
             Dictionary<Guid, Endpoint> next;
             string foreground;
+            JsonElement[] hidEndpoints;
             try
             {
-                JsonElement root = ReadDeviceFile();
-                next = ParseEndpoints(root);
-                foreground = root.GetProperty("ForegroundProcess").GetString();
+                next = ReadDeviceFile(out foreground, out hidEndpoints);
             }
             catch (Exception)
             {
@@ -354,6 +362,7 @@ namespace Cmedia
                     }
                 }
                 loaded = next;
+                HIDEndpoints = hidEndpoints;
 
                 if (foreground != foregroundProcess)
                 {
