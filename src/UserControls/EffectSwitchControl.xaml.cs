@@ -37,7 +37,7 @@ namespace ElmeZa.UI.UserControls
 
         public void RefreshEffect()
         {
-            CheckBox_EffectSwitch.IsChecked = XearSDK.GetProperty(AudioEndpointUID, PropertyName(), out int value, out CmErr _) && value == 1;
+            CheckBox_EffectSwitch.IsChecked = AudioEffectUtility.IsEffectOn(AudioEndpointUID, licenseCategoryObj);
         }
 
         public void RefeshLang()

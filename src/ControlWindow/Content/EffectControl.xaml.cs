@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Cmedia;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.AudioUtility;
 using ElmeZa.UI.Driver.DeviceInfo;
@@ -79,14 +78,9 @@ namespace ElmeZa.UI.ControlWindow.Content
         /// </summary>
         private void RefreshRecordingMode()
         {
-            RadioButton_Compressor.IsChecked = IsOn(CmLicenseCategory.CLC_Compressor);
-            RadioButton_LDR.IsChecked = IsOn(CmLicenseCategory.CLC_LDR);
-            RadioButton_AINR.IsChecked = IsOn(CmLicenseCategory.CLC_AINoiseReduction);
-        }
-
-        private bool IsOn(CmLicenseCategory category)
-        {
-            return XearSDK.GetProperty(_devInfo.audEndptUID, AudioEffectUtility.GetPropertyName(category), out int value, out CmErr _) && value == 1;
+            RadioButton_Compressor.IsChecked = AudioEffectUtility.IsEffectOn(_devInfo.audEndptUID, CmLicenseCategory.CLC_Compressor);
+            RadioButton_LDR.IsChecked = AudioEffectUtility.IsEffectOn(_devInfo.audEndptUID, CmLicenseCategory.CLC_LDR);
+            RadioButton_AINR.IsChecked = AudioEffectUtility.IsEffectOn(_devInfo.audEndptUID, CmLicenseCategory.CLC_AINoiseReduction);
         }
 
         private void RadioButton_RecordingMode_Click(object sender, RoutedEventArgs e)

@@ -1,3 +1,5 @@
+using System;
+using Cmedia;
 using static Cmedia.XearSDK;
 
 namespace ElmeZa.UI.Driver.AudioUtility
@@ -11,6 +13,14 @@ namespace ElmeZa.UI.Driver.AudioUtility
         public static string GetPropertyName(CmLicenseCategory category)
         {
             return category.ToString().Substring("CLC_".Length);
+        }
+
+        /// <summary>
+        /// True when the endpoint's property of the category reads 1.
+        /// </summary>
+        public static bool IsEffectOn(Guid audEndptUID, CmLicenseCategory category)
+        {
+            return XearSDK.GetProperty(audEndptUID, GetPropertyName(category), out int value, out _) && value == 1;
         }
     }
 }

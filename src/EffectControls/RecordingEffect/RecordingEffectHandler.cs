@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Cmedia;
 using ElmeZa.UI.Driver;
 using ElmeZa.UI.Driver.AudioUtility;
@@ -44,14 +45,7 @@ namespace ElmeZa.UI.EffectControls.RecordingEffect
         /// </summary>
         public bool IsEnabled()
         {
-            foreach (var modeCategory in modeCategories)
-            {
-                if (XearSDK.GetProperty(_audEndptUID, AudioEffectUtility.GetPropertyName(modeCategory.category), out int value, out _) && value == 1)
-                {
-                    return true;
-                }
-            }
-            return false;
+            return modeCategories.Any(modeCategory => AudioEffectUtility.IsEffectOn(_audEndptUID, modeCategory.category));
         }
 
         /// <summary>
