@@ -340,9 +340,15 @@ namespace ElmeZa.UI
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     Grid_UpdateWarning.Visibility = Visibility.Collapsed;
-                    // Only these two error codes raise the failure box; any other code, including
-                    // success, leaves the dialog as is, and completion is shown by the
+                    // A failed update gives the buttons back; completion is shown by the
                     // CFUS_Finished state callback instead.
+                    if (!result)
+                    {
+                        Button_SelectFile.IsEnabled = true;
+                        Button_Update.IsEnabled = true;
+                        Btn_Close.IsEnabled = true;
+                    }
+                    // Only these two error codes raise the failure box.
                     if (updateCmErr == CmErr.CE_UpdateError || updateCmErr == CmErr.CE_DeviceError)
                     {
                         MessageBox.Show("Update Failed! Please check device status and bin file.", "Update Error", MessageBoxButton.OK, MessageBoxImage.Exclamation);
@@ -389,9 +395,8 @@ namespace ElmeZa.UI
                 if (fwTypes.Length > 0)
                     binFile.FirmwareType = fwTypes[0];
 
-                // Equals is called on FirmwareVersion, which stays null when the file reports no
-                // versions.
-                if (binFile.ProjectID == Guid.Empty || binFile.FirmwareVersion.Equals(""))
+                // FirmwareVersion stays null when the file reports no versions.
+                if (binFile.ProjectID == Guid.Empty || string.IsNullOrEmpty(binFile.FirmwareVersion))
                 {
                     MessageBox.Show("This file CAN NOT be updated to current device, Please check the file.", "Bin File Error", MessageBoxButton.OK, MessageBoxImage.Error);
                     Activate();
@@ -582,8 +587,8 @@ namespace ElmeZa.UI
                                 }
                             }
 
-                            // Only CFUS_Finished brings back the close button; a failed update
-                            // leaves it disabled after FirmwareUpdate's error box.
+                            // CFUS_Finished brings back the close button; FirmwareUpdate gives the
+                            // buttons back after a failed update.
                             if (((CmFirmwareUpdatingState[])csArrDat)[0] == CmFirmwareUpdatingState.CFUS_Finished)
                             {
                                 Button_Update.Visibility = Visibility.Hidden;

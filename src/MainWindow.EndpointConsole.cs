@@ -188,7 +188,7 @@ namespace ElmeZa.UI
                 if (index == 0)
                 {
                     Console.WriteLine("The Leftest Console.");
-                    if (movedPixel > 0 && Canvas.GetLeft(movedConsole) > Canvas.GetLeft(tempConsoleList[index + 1]))
+                    if (movedPixel > 0 && tempConsoleList.Count > 1 && Canvas.GetLeft(movedConsole) > Canvas.GetLeft(tempConsoleList[index + 1]))
                     {
                         int temp = movedConsole.orderInCanvas;
 

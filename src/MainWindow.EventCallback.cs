@@ -244,50 +244,64 @@ namespace ElmeZa.UI
 
         /// <summary>
         /// Debounce: each event restarts a 500 ms one-shot timer, so a burst of device changes
-        /// yields one rebuild 500 ms after the last one.
+        /// yields one rebuild 500 ms after the last one. Events come on pool threads and the timer
+        /// fires on its own, so the timer fields change under debouncerLock.
         /// </summary>
+        private readonly object debouncerLock = new object();
         private Timer deviceChangedDebouncer = null;
         private void DeviceChangedDebouncer()
         {
-            if (deviceChangedDebouncer == null)
+            lock (debouncerLock)
             {
-                deviceChangedDebouncer = new Timer(500);
-                deviceChangedDebouncer.Elapsed += (s, e) => RefreshDevice();
-                deviceChangedDebouncer.AutoReset = false;
-            }
+                if (deviceChangedDebouncer == null)
+                {
+                    deviceChangedDebouncer = new Timer(500);
+                    deviceChangedDebouncer.Elapsed += (s, e) => RefreshDevice();
+                    deviceChangedDebouncer.AutoReset = false;
+                }
 
-            // 重置計時器（屬性值變動時會不斷觸發，snapshoot讀入會花超過20ms以上時間）
-            deviceChangedDebouncer.Stop();
-            deviceChangedDebouncer.Start();
+                // 重置計時器（屬性值變動時會不斷觸發，snapshoot讀入會花超過20ms以上時間）
+                deviceChangedDebouncer.Stop();
+                deviceChangedDebouncer.Start();
+            }
         }
 
         private void RefreshDevice()
         {
             // Dropping the timer lets the next event create a fresh one.
-            deviceChangedDebouncer?.Stop();
-            deviceChangedDebouncer = null;
+            lock (debouncerLock)
+            {
+                deviceChangedDebouncer?.Stop();
+                deviceChangedDebouncer = null;
+            }
             AudioEndpointRemovalArrivalCallback();
         }
 
         private Timer defaultDeviceDebouncer = null;
         private void DefaultDeviceDebouncer()
         {
-            if (defaultDeviceDebouncer == null)
+            lock (debouncerLock)
             {
-                defaultDeviceDebouncer = new Timer(500);
-                defaultDeviceDebouncer.Elapsed += (s, e) => RefreshDefaultDevice();
-                defaultDeviceDebouncer.AutoReset = false;
-            }
+                if (defaultDeviceDebouncer == null)
+                {
+                    defaultDeviceDebouncer = new Timer(500);
+                    defaultDeviceDebouncer.Elapsed += (s, e) => RefreshDefaultDevice();
+                    defaultDeviceDebouncer.AutoReset = false;
+                }
 
-            // 重置計時器（屬性值變動時會不斷觸發，snapshoot讀入會花超過20ms以上時間）
-            defaultDeviceDebouncer.Stop();
-            defaultDeviceDebouncer.Start();
+                // 重置計時器（屬性值變動時會不斷觸發，snapshoot讀入會花超過20ms以上時間）
+                defaultDeviceDebouncer.Stop();
+                defaultDeviceDebouncer.Start();
+            }
         }
 
         private void RefreshDefaultDevice()
         {
-            defaultDeviceDebouncer?.Stop();
-            defaultDeviceDebouncer = null;
+            lock (debouncerLock)
+            {
+                defaultDeviceDebouncer?.Stop();
+                defaultDeviceDebouncer = null;
+            }
             RefreshDefaultDeviceIcon();
         }
 
@@ -307,7 +321,9 @@ namespace ElmeZa.UI
                 profileChangedDebouncer.AutoReset = false;
             }
 
-            propertyChangedList.Add((audEndptUID, propertyName));
+            // The timer thread reads and clears the list in CheckProfileProperty.
+            lock (propertyChangedList)
+                propertyChangedList.Add((audEndptUID, propertyName));
 
             // 重置計時器（屬性值變動時會不斷觸發，snapshoot讀入會花超過20ms以上時間）
             profileChangedDebouncer.Stop();
@@ -324,19 +340,22 @@ namespace ElmeZa.UI
             profileChangedDebouncer?.Stop();
             profileChangedDebouncer = null;
 
-            LogHelper.Debug($"propertyChangedList Count: {propertyChangedList.Count}");
-            foreach (var propertyChanged in propertyChangedList)
+            lock (propertyChangedList)
             {
-                LogHelper.Debug("Check Property Name: " + propertyChanged.Item2);
-                if (DriverInstance.getInstance().CheckProfileChanged(propertyChanged.Item1, propertyChanged.Item2))
+                LogHelper.Debug($"propertyChangedList Count: {propertyChangedList.Count}");
+                foreach (var propertyChanged in propertyChangedList)
                 {
-                    RefreshProfileButton();
-                    propertyChangedList.Clear();
-                    break;
+                    LogHelper.Debug("Check Property Name: " + propertyChanged.Item2);
+                    if (DriverInstance.getInstance().CheckProfileChanged(propertyChanged.Item1, propertyChanged.Item2))
+                    {
+                        RefreshProfileButton();
+                        propertyChangedList.Clear();
+                        break;
+                    }
                 }
-            }
 
-            propertyChangedList.Clear();
+                propertyChangedList.Clear();
+            }
         }
 
         /// <summary>

@@ -52,15 +52,16 @@ namespace ElmeZa.UI
             if (!Cmedia.XearSDK.Initialize(out var _))
             {
                 MessageBox.Show("SDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                // Close in the constructor still lets the constructor continue; later steps run
-                // with the SDK uninitialised.
+                // Close in the constructor does not end it, so it returns before the later steps.
                 Close();
+                return;
             }
 
             if (!DriverInstance.getInstance().HIDSDKInit())
             {
                 MessageBox.Show("HIDSDK Initial fail!", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
                 Close();
+                return;
             }
 
             // 取得Window元件做為CallbackFunctions_UserData

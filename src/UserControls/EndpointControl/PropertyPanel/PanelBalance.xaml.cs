@@ -26,8 +26,8 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         BalanceStatus _balanceStatus;
         public void ShowGamingBorder(bool show) { Border_IsCMDevice.Visibility = show?Visibility.Visible:Visibility.Hidden; }
         /// <summary>
-        /// Slider step in 0..20. Setting it pushes channel volumes, swaps the icon and relabels
-        /// both sides. Each step is 5%, so 6 shows L 70% / R 30%.
+        /// Slider step in 0..20. Setting it swaps the icon and relabels both sides; only a slider
+        /// move pushes channel volumes. Each step is 5%, so 6 shows L 70% / R 30%.
         /// </summary>
         private int BalanceValue
         {
@@ -38,7 +38,6 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
             set
             {
                 _balanceValue = value;
-                OnBalanceChanged();
                 if (_balanceValue == 10)
                 {
                     RefreshBalanceIcon(BalanceStatus.BS_Center);
@@ -85,8 +84,8 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
         {
             InitBalancePanel();
             UpdateUI();
-            // Setting the slider fires ValueChanged, which runs the BalanceValue setter and writes
-            // volumes back to the device once on load.
+            // Setting the slider fires ValueChanged; it is already the value read, so the device's
+            // volumes are left as they are.
             Slider_Balance.Value = _balanceValue;
         }
 
@@ -110,8 +109,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     volume[i] = outDat[0];
                 }
 
-                // Equal volumes leave this at 0. Neither branch below then assigns, so the balance
-                // keeps its last value.
+                // Equal volumes leave this at 0, and the balance is centred below.
                 double multiply = 0;
                 if (volume[0] < volume[1])
                 {
@@ -122,11 +120,10 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                     multiply = (float)(volume[1] / volume[0]);
                 }
                 // Truncates the quieter/louder ratio to one decimal, e.g. 0.57 becomes 0.5, giving
-                // offset 5.
-                double roundedGreaterThanN = Math.Truncate(multiply * 10) / 10;
-                // Floating error can make (1 - 0.7) * 10 truncate to 2 rather than 3, so the
-                // offset may be one step short.
-                int balanceOffset = (int)((1 - roundedGreaterThanN) * 10);
+                // offset 5. Rounding first keeps floating error from dropping a ratio such as 0.7,
+                // which OnBalanceChanged writes as a float just below it, one step short.
+                double roundedGreaterThanN = Math.Truncate(Math.Round(multiply * 10, 4)) / 10;
+                int balanceOffset = (int)Math.Round((1 - roundedGreaterThanN) * 10);
                 LogHelper.Debug($"balanceOffset: {balanceOffset}");
                 // Channel 0 quieter moves the value above 10 and channel 1 quieter moves it below,
                 // matching how OnBalanceChanged attenuates.
@@ -137,6 +134,10 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
                 else if (volume[0] > volume[1])
                 {
                     BalanceValue = 10 - balanceOffset;
+                }
+                else
+                {
+                    BalanceValue = 10;
                 }
 
             }
@@ -160,7 +161,11 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 
         private void Slider_Balance_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            // Only a new step moves the device's channels, not the slider following UpdateUI's read.
+            bool changed = Convert.ToInt32(e.NewValue) != _balanceValue;
             BalanceValue = Convert.ToInt32(e.NewValue);
+            if (changed)
+                OnBalanceChanged();
             LogHelper.Debug($"Balance Value: {_balanceValue}");
         }
 
@@ -223,7 +228,7 @@ namespace ElmeZa.UI.UserControls.EndpointControl.PropertyPanel
 
 
                 // Odd channels are the ones turned down when the value is below 10.
-                for (channel = 1; channel <= _channelCount; channel += 2)
+                for (channel = 1; channel < _channelCount; channel += 2)
                 {
                     XearSDK.SetProperty(_endpointUID, "VolumeLevelScalar", new XearSDK.ChannelVolume
                     {
