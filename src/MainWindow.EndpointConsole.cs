@@ -21,9 +21,9 @@ namespace ElmeZa.UI
         /// </summary>
         private void RebuildEndpointConsoleList()
         {
-            epConsoleList.Clear();
             lock (consoleListLock)
             {
+                epConsoleList.Clear();
                 List<JackDeviceInfo> devList = DriverInstance.getInstance().GetDeviceList();
                 List<string> instanceIDList = DriverInstance.getInstance().LoadAllOrder();
                 if (instanceIDList.Count == 0)
